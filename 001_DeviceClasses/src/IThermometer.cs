@@ -1,0 +1,10 @@
+namespace DeviceClasses
+{
+    public interface IThermometer
+    {
+        /// <summary>
+        /// Read-only; the device supplies the value, callers cannot set it.
+        /// </summary>
+        public float ActualTemperature { get;}
+    }
+}

@@ -1,0 +1,11 @@
+namespace DeviceClasses
+{
+  public interface ICalibrationSpectra
+  {
+    bool SubtractDark { get; set; }
+    SpectrIntensityUnits IntensityUnit { get; set; }
+
+    void TakeDarkSpectrum();
+    void TakeReferenceSpectrum();
+  }
+}

@@ -1,0 +1,7 @@
+namespace DeviceClasses
+{
+  public interface IThermometer
+  {
+    float ActualTemperature { get; }
+  }
+}

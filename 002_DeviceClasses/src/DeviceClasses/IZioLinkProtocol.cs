@@ -1,0 +1,18 @@
+using System;
+
+namespace DeviceClasses
+{
+  //Handles the zio link protocol at a low level
+  public interface IZioLinkProtocol
+  {
+    string ReadString(int commandCode);
+
+    /// <exception cref="ArgumentException">Received wrong data </exception>
+    int ReadInt(int commandCode);
+
+    /// <exception cref="ArgumentException">Received wrong data </exception>
+    int SendReceiveMessage(byte[] sendMessage, byte[] replyBuffer);
+
+    void Close();
+  }
+}
