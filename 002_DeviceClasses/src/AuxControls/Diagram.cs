@@ -700,11 +700,24 @@ namespace AuxControls
                     gr.FillRectangle(this.selectionBrush, x0 - 1, this.offsetY, x1 - x0 + 1, this.canvasHeight);
                   }
                   else if (Layers[i1] is HorizontalLineLayer)
-                    throw new NotImplementedException();
+                  {
+                    HorizontalLineLayer layer = Layers[i1] as HorizontalLineLayer;
+                    float ys = this.coordToCanvasY((float)layer.Position);
+                    gr.DrawLine(new System.Drawing.Pen(layer.Color), this.borderLeft, ys, this.Width - this.borderRight, ys);
+                  }
                   else if (Layers[i1] is VerticalLineLayer)
-                    throw new NotImplementedException();
+                  {
+                    VerticalLineLayer layer = Layers[i1] as VerticalLineLayer;
+                    float xs = this.coordToCanvasX((float)layer.Position);
+                    gr.DrawLine(new System.Drawing.Pen(layer.Color), xs, this.borderTop, xs, this.Height - this.borderBottom);
+                  }
                   else if (Layers[i1] is DataLabelLayer)
-                    throw new NotImplementedException();
+                  {
+                    DataLabelLayer layer = Layers[i1] as DataLabelLayer;
+                    System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color);
+                    for (int i = 0; i < layer.DataX.Length; i++)
+                      gr.DrawString(layer.Text, this.Font, br, this.coordToCanvasX(layer.DataX[i]), this.coordToCanvasY(layer.DataY[i]));
+                  }
                   else if (Layers[i1] is WindowLabelLayer)
                   {
                     WindowLabelLayer layer = Layers[i1] as WindowLabelLayer;
@@ -716,22 +729,31 @@ namespace AuxControls
                     switch (layer.Alignment)
                     {
                       case System.Drawing.ContentAlignment.TopLeft:
+                      case System.Drawing.ContentAlignment.MiddleLeft:
+                      case System.Drawing.ContentAlignment.BottomLeft:
                         // The left and top inset uses the text height as margin; Line shifts the
                         // label down by whole text lines.
                         x += sz.Height;
-                        y += sz.Height;
                         break;
                       case System.Drawing.ContentAlignment.TopCenter:
+                      case System.Drawing.ContentAlignment.MiddleCenter:
+                      case System.Drawing.ContentAlignment.BottomCenter:
                         x += this.canvasWidth / 2 - sz.Width / 2;
-                        y += sz.Height;
                         break;
                       case System.Drawing.ContentAlignment.TopRight:
-                        x += this.canvasWidth - sz.Height - sz.Width / 2;
-                        y += sz.Height;
+                      case System.Drawing.ContentAlignment.MiddleRight:
+                      case System.Drawing.ContentAlignment.BottomRight:
+                        x += this.canvasWidth - sz.Height - sz.Width;
                         break;
                       default:
                         throw new NotImplementedException();
                     }
+                    if (layer.Alignment >= System.Drawing.ContentAlignment.BottomLeft)
+                      y += this.canvasHeight - 2 * sz.Height;
+                    else if (layer.Alignment >= System.Drawing.ContentAlignment.MiddleLeft)
+                      y += this.canvasHeight / 2 - sz.Height / 2;
+                    else
+                      y += sz.Height;
                     gr.DrawString(layer.Text, this.Font, new System.Drawing.SolidBrush(layer.Color), x, y + layer.Line * sz.Height);
                   }
                   else if (Layers[i1] is CustomGraphicsLayer)
@@ -749,9 +771,9 @@ namespace AuxControls
             float xd, yd, xs, ys;
 
             // Tick lengths are scaled with the display DPI.
-            int tickMargin2 = base.LogicalToDeviceUnits(2);
-            int tickMargin3 = base.LogicalToDeviceUnits(3);
-            int tickMargin4 = base.LogicalToDeviceUnits(4);
+            int tickMargin2 = (int)System.Math.Round(2 * gr.DpiX / 96);
+            int tickMargin3 = (int)System.Math.Round(3 * gr.DpiX / 96);
+            int tickMargin4 = (int)System.Math.Round(4 * gr.DpiX / 96);
 
             // draw the diagram frame
             gr.DrawRectangle(this.axisPen, this.offsetX, this.offsetY, this.canvasWidth, this.canvasHeight);
@@ -775,40 +797,35 @@ namespace AuxControls
               while (xd <= this.maxX)
               {
                 xs = this.coordToCanvasX(xd);
+                gr.DrawLine(this.axisPen, xs, this.Height - this.borderBottom - tickMargin2, xs, this.Height - this.borderBottom);
+                gr.DrawLine(this.axisPen, xs, this.borderTop, xs, this.borderTop + tickMargin2);
                 xd += step;
 
-                // Once the value reaches ten steps the next decade begins, the step grows tenfold
-                // and only decade values are labelled.
+                // Once the value reaches ten steps the next decade begins and the step grows
+                // tenfold; the decades are labelled below, from axisTicksX.
                 if (xd >= 10 * step)
                 {
                   xd = (float)System.Math.Pow(10.0, System.Math.Floor(System.Math.Log10(xd)));
                   step = xd;
-
-                  s = this.FormatFloatAxis(xd, 0);
-                  gr.DrawString(s,
-                                this.Font,
-                                this.axisBrush,
-                                xs - gr.MeasureString(s, this.Font).Width / 2,
-                                this.Height - this.borderBottom + tickMargin3);
                 }
               }
             }
-            else
-            {
-              for (int i1 = 0; i1 < axisTicksX.Length; i1++)
-              {
-                xd = axisTicksX[i1];
-                xs = this.coordToCanvasX(xd);
 
-                gr.DrawLine(this.axisPen, xs, this.Height - this.borderBottom - tickMargin4, xs, this.Height - this.borderBottom);
-                gr.DrawLine(this.axisPen, xs, this.borderTop, xs, this.borderTop + tickMargin4);
-                s = this.FormatFloatAxis(xd, this.maxX - this.minX);
-                gr.DrawString(s,
-                              this.Font,
-                              this.axisBrush,
-                              xs - gr.MeasureString(s, this.Font).Width / 2,
-                              this.Height - this.borderBottom + tickMargin3);
-              }
+            span = this.logX ? 0 : this.maxX - this.minX;
+
+            for (int i1 = 0; i1 < axisTicksX.Length; i1++)
+            {
+              xd = axisTicksX[i1];
+              xs = this.coordToCanvasX(xd);
+
+              gr.DrawLine(this.axisPen, xs, this.Height - this.borderBottom - tickMargin4, xs, this.Height - this.borderBottom);
+              gr.DrawLine(this.axisPen, xs, this.borderTop, xs, this.borderTop + tickMargin4);
+              s = this.FormatFloatAxis(xd, span);
+              gr.DrawString(s,
+                            this.Font,
+                            this.axisBrush,
+                            xs - gr.MeasureString(s, this.Font).Width / 2,
+                            this.Height - this.borderBottom + tickMargin3);
             }
 
             // write x axis label

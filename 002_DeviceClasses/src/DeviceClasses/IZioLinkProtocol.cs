@@ -10,6 +10,9 @@ namespace DeviceClasses
     /// <exception cref="ArgumentException">Received wrong data </exception>
     int ReadInt(int commandCode);
 
+    /// <summary>
+    /// Returns an int; the reply is written into the caller-supplied replyBuffer.
+    /// </summary>
     /// <exception cref="ArgumentException">Received wrong data </exception>
     int SendReceiveMessage(byte[] sendMessage, byte[] replyBuffer);
 

@@ -9,6 +9,10 @@ namespace DeviceClasses
     WaitingForTrigger = 1,
     TakingSpectrum = 2,
     WaitingForTemperature = 3,
+    /// <summary>
+    /// Values jump from 3 to 8, so stored or transmitted codes must keep these explicit
+    /// numbers.
+    /// </summary>
     PoweredOff = 8,
     SleepMode = 9,
     NotConnected = 10
