@@ -277,7 +277,7 @@ namespace AuxControls
     /// <value>
     /// Background color of the canvas.
     /// </value>
-    public System.Drawing.Color DiagramColor { get { return this.diagramColor; } set { this.diagramColor = value; this.diagramBrush = new System.Drawing.SolidBrush(value); this.Invalidate(); } }
+    public System.Drawing.Color DiagramColor { get { return this.diagramColor; } set { this.diagramColor = value; this.diagramBrush.Dispose(); this.diagramBrush = new System.Drawing.SolidBrush(value); this.Invalidate(); } }
 
     private System.Drawing.Pen axisPen;
     private System.Drawing.Brush axisBrush;
@@ -296,6 +296,8 @@ namespace AuxControls
       set
       {
         base.ForeColor = value;
+        this.axisPen?.Dispose();
+        this.axisBrush?.Dispose();
         this.axisPen = new System.Drawing.Pen(value);
         this.axisBrush = new System.Drawing.SolidBrush(value);
         this.Invalidate();
@@ -305,14 +307,14 @@ namespace AuxControls
     /// <summary>Grid color</summary>
     /// <value>Color for grid lines.</value>
     [System.ComponentModel.Browsable(true)]
-    public System.Drawing.Color GridColor { get { return this.gridColor; } set { this.gridColor = value; this.gridPen = new System.Drawing.Pen(value); this.Invalidate(); } }
+    public System.Drawing.Color GridColor { get { return this.gridColor; } set { this.gridColor = value; this.gridPen.Dispose(); this.gridPen = new System.Drawing.Pen(value); this.Invalidate(); } }
 
     /// <summary>Selections areas color</summary>
     /// <value>
     /// Vertically infinite area(s) around x selections.
     /// </value>
     [System.ComponentModel.Browsable(true)]
-    public System.Drawing.Color SelectionColor { get { return this.selectionColor; } set { this.selectionColor = value; this.selectionBrush = new System.Drawing.SolidBrush(value); this.Invalidate(); } }
+    public System.Drawing.Color SelectionColor { get { return this.selectionColor; } set { this.selectionColor = value; this.selectionBrush.Dispose(); this.selectionBrush = new System.Drawing.SolidBrush(value); this.Invalidate(); } }
 
     /// <summary>Ticks font</summary>
     /// <value>
@@ -432,9 +434,9 @@ namespace AuxControls
           throw new System.ArgumentException("Axis must not be negative for logarithmic scale.");
 
         int l1 = (int)System.Math.Ceiling(System.Math.Log10(min));
-        // The count uses the truncated log of max and the ceiling of min, so only whole decades
+        // The count uses the floor of the log of max and the ceiling of min, so only whole decades
         // inside the range get ticks; for min 0.5 and max 2000 that is 1, 10, 100, 1000.
-        int n_pts = (int)System.Math.Log10(max) - l1 + 1;
+        int n_pts = (int)System.Math.Floor(System.Math.Log10(max)) - l1 + 1;
         float[] buildticks = new float[n_pts];
         for (int i = 0; i < n_pts; i++)
           buildticks[i] = (float)System.Math.Pow(10, l1 + i); ;
@@ -646,16 +648,17 @@ namespace AuxControls
                       p[i].Y = (int)(this.coordToCanvasY(layer.DataY[i]) + 0.5f);
 
                     if (layer.Style == CurveStyle.Lines || layer.Style == CurveStyle.LinesAndPoints || layer.Style == CurveStyle.Auto)
-                      gr.DrawLines(new System.Drawing.Pen(layer.Color), p);
+                      using (System.Drawing.Pen pen = new System.Drawing.Pen(layer.Color))
+                        gr.DrawLines(pen, p);
                     // Auto adds point markers only for curves of at most 20 samples, where single
                     // points are still readable.
                     if (layer.Style == CurveStyle.Points || layer.Style == CurveStyle.LinesAndPoints || (layer.Style == CurveStyle.Auto && p.Length <= 20))
                     {
-                      System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color);
-                      for (var i = 0; i < p.Length; i++)
-                      {
-                        gr.FillRectangle(br, p[i].X - 2, p[i].Y - 2, 5, 5);
-                      }
+                      using (System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color))
+                        for (var i = 0; i < p.Length; i++)
+                        {
+                          gr.FillRectangle(br, p[i].X - 2, p[i].Y - 2, 5, 5);
+                        }
                     }
                   }
                   else if (Layers[i1] is DoublePrecDataLayer)
@@ -674,12 +677,13 @@ namespace AuxControls
                       p[i].Y = (int)(this.coordToCanvasY((float)layer.DataY[i]) + 0.5f);
 
                     if (layer.Style == CurveStyle.Lines || layer.Style == CurveStyle.LinesAndPoints || layer.Style == CurveStyle.Auto)
-                      gr.DrawLines(new System.Drawing.Pen(layer.Color), p);
+                      using (System.Drawing.Pen pen = new System.Drawing.Pen(layer.Color))
+                        gr.DrawLines(pen, p);
                     if (layer.Style == CurveStyle.Points || layer.Style == CurveStyle.LinesAndPoints || (layer.Style == CurveStyle.Auto && p.Length <= 20))
                     {
-                      System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color);
-                      for (var i = 0; i < p.Length; i++)
-                        gr.FillRectangle(br, p[i].X - 2, p[i].Y - 2, 5, 5);
+                      using (System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color))
+                        for (var i = 0; i < p.Length; i++)
+                          gr.FillRectangle(br, p[i].X - 2, p[i].Y - 2, 5, 5);
                     }
                   }
                   else if (Layers[i1] is HorizontalSelectionLayer)
@@ -703,20 +707,22 @@ namespace AuxControls
                   {
                     HorizontalLineLayer layer = Layers[i1] as HorizontalLineLayer;
                     float ys = this.coordToCanvasY((float)layer.Position);
-                    gr.DrawLine(new System.Drawing.Pen(layer.Color), this.borderLeft, ys, this.Width - this.borderRight, ys);
+                    using (System.Drawing.Pen pen = new System.Drawing.Pen(layer.Color))
+                      gr.DrawLine(pen, this.borderLeft, ys, this.Width - this.borderRight, ys);
                   }
                   else if (Layers[i1] is VerticalLineLayer)
                   {
                     VerticalLineLayer layer = Layers[i1] as VerticalLineLayer;
                     float xs = this.coordToCanvasX((float)layer.Position);
-                    gr.DrawLine(new System.Drawing.Pen(layer.Color), xs, this.borderTop, xs, this.Height - this.borderBottom);
+                    using (System.Drawing.Pen pen = new System.Drawing.Pen(layer.Color))
+                      gr.DrawLine(pen, xs, this.borderTop, xs, this.Height - this.borderBottom);
                   }
                   else if (Layers[i1] is DataLabelLayer)
                   {
                     DataLabelLayer layer = Layers[i1] as DataLabelLayer;
-                    System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color);
-                    for (int i = 0; i < layer.DataX.Length; i++)
-                      gr.DrawString(layer.Text, this.Font, br, this.coordToCanvasX(layer.DataX[i]), this.coordToCanvasY(layer.DataY[i]));
+                    using (System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color))
+                      for (int i = 0; i < layer.DataX.Length; i++)
+                        gr.DrawString(layer.Text, this.Font, br, this.coordToCanvasX(layer.DataX[i]), this.coordToCanvasY(layer.DataY[i]));
                   }
                   else if (Layers[i1] is WindowLabelLayer)
                   {
@@ -754,7 +760,8 @@ namespace AuxControls
                       y += this.canvasHeight / 2 - sz.Height / 2;
                     else
                       y += sz.Height;
-                    gr.DrawString(layer.Text, this.Font, new System.Drawing.SolidBrush(layer.Color), x, y + layer.Line * sz.Height);
+                    using (System.Drawing.Brush br = new System.Drawing.SolidBrush(layer.Color))
+                      gr.DrawString(layer.Text, this.Font, br, x, y + layer.Line * sz.Height);
                   }
                   else if (Layers[i1] is CustomGraphicsLayer)
                     (Layers[i1] as CustomGraphicsLayer).CustomPaint(this, new System.Windows.Forms.PaintEventArgs(gr, new System.Drawing.Rectangle(this.borderLeft, this.borderTop, this.canvasWidth, this.canvasHeight)));
