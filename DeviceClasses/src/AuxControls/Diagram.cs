@@ -197,13 +197,13 @@ namespace AuxControls
     private float maxY = +1.0f;
 
     private System.Drawing.Color diagramColor = System.Drawing.Color.White;
-    private System.Drawing.Brush diagramBrush = (System.Drawing.Brush)new System.Drawing.SolidBrush(System.Drawing.Color.White);
+    private System.Drawing.Brush diagramBrush = new System.Drawing.SolidBrush(System.Drawing.Color.White);
 
     private System.Drawing.Color gridColor = System.Drawing.Color.LightGray;
     private System.Drawing.Pen gridPen = new System.Drawing.Pen(System.Drawing.Color.LightGray);
 
     private System.Drawing.Color selectionColor = System.Drawing.Color.FromArgb(212, 212, 212);
-    private System.Drawing.Brush selectionBrush = (System.Drawing.Brush)new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(212, 212, 212));
+    private System.Drawing.Brush selectionBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(212, 212, 212));
 
     private string axisLabelX = "";
     private string axisLabelY = "";
@@ -439,7 +439,7 @@ namespace AuxControls
         int n_pts = (int)System.Math.Floor(System.Math.Log10(max)) - l1 + 1;
         float[] buildticks = new float[n_pts];
         for (int i = 0; i < n_pts; i++)
-          buildticks[i] = (float)System.Math.Pow(10, l1 + i); ;
+          buildticks[i] = (float)System.Math.Pow(10, l1 + i);
 
         return buildticks;
       }
@@ -587,7 +587,7 @@ namespace AuxControls
         // A single custom layer is painted even when the transform is invalid, since it gets only
         // the canvas rectangle.
         if (this.layers.Count == 1 && this.layers[0] is CustomGraphicsLayer)
-          ((this.layers[0] as CustomGraphicsLayer).CustomPaint)(this, new System.Windows.Forms.PaintEventArgs(gr, new System.Drawing.Rectangle(this.borderLeft, this.borderTop, this.canvasWidth, this.canvasHeight)));
+          (this.layers[0] as CustomGraphicsLayer).CustomPaint(this, new System.Windows.Forms.PaintEventArgs(gr, new System.Drawing.Rectangle(this.borderLeft, this.borderTop, this.canvasWidth, this.canvasHeight)));
 
         else if (this.layers.Count > 0)
         {
@@ -940,14 +940,13 @@ namespace AuxControls
 
     protected override void ScaleControl(System.Drawing.SizeF factor, System.Windows.Forms.BoundsSpecified specified)
     {
-      System.Drawing.SizeF f = factor;
       base.ScaleControl(factor, specified);
       // Top and bottom go through the properties, which invalidate the transform; left and right
       // are set directly.
-      this.BorderBottom = (int)(this.BorderBottom * f.Height + 0.5f);
-      this.BorderTop = (int)(this.BorderTop * f.Height + 0.5f);
-      this.borderLeft = (int)(this.borderLeft * f.Width + 0.5f);
-      this.borderRight = (int)(this.borderRight * f.Width + 0.5f);
+      this.BorderBottom = (int)(this.BorderBottom * factor.Height + 0.5f);
+      this.BorderTop = (int)(this.BorderTop * factor.Height + 0.5f);
+      this.borderLeft = (int)(this.borderLeft * factor.Width + 0.5f);
+      this.borderRight = (int)(this.borderRight * factor.Width + 0.5f);
     }
   }
 }
