@@ -2,7 +2,6 @@ using System;
 
 // Ignore Spelling: Aux
 
-
 #region The GraphicsSurface Control
 
 namespace AuxControls
@@ -24,13 +23,10 @@ namespace AuxControls
 
     #region Public Classes
 
-
-
     public class LayerBaseClass
     {
 
       // id number for identification,
-
 
       public int ID;
       public bool Visible = true;
@@ -137,7 +133,10 @@ namespace AuxControls
 
     public class WindowLabelLayer : LayerBaseClass
     {
-      public System.Drawing.Color Color; public System.Drawing.ContentAlignment Alignment; public float Line; public string Text;
+      public System.Drawing.Color Color;
+      public System.Drawing.ContentAlignment Alignment;
+      public float Line;
+      public string Text;
 
       public WindowLabelLayer(string text, System.Drawing.ContentAlignment alignment, float line, System.Drawing.Color color)
       {
@@ -165,17 +164,7 @@ namespace AuxControls
       }
     }
 
-
-
-
-
-
-
-
     #endregion
-
-
-
 
     #region Private Fields
 
@@ -214,7 +203,6 @@ namespace AuxControls
     float[] axisStepDown = { 1.0f, 0.5f, 0.2f, 0.1f, 0.05f, 0.02f, 0.01f, 0.005f, 0.002f };
 
     #endregion
-
 
     /// <value>List of layers providing lines, curves, text and anonymous functions to </value>
     public System.Collections.Generic.List<LayerBaseClass> Layers { get { return this.layers; } }
@@ -255,7 +243,6 @@ namespace AuxControls
     /// Initially set to <b><c>1.0</c></b>;
     /// </value>
     public float MaxY { get { return this.maxY; } set { this.maxY = value; this.transformValid = false; this.Invalidate(); } }
-
 
     private bool logX = false;
     private bool logY = false;
@@ -348,9 +335,6 @@ namespace AuxControls
     }
 
     #endregion
-
-
-
 
     private bool transformValid = false;
 
@@ -472,7 +456,7 @@ namespace AuxControls
     }
 
     /// <summary>
-    /// Transforms diagram (world0) coordinates to device (pixel) coordinates, horizontally.
+    /// Transforms diagram (world) coordinates to device (pixel) coordinates, horizontally.
     /// </summary>
     /// <param name="xd">Diagram only horizontal position</param>
     /// <returns>Horizontal device position.</returns>
@@ -494,7 +478,7 @@ namespace AuxControls
     }
 
     /// <summary>
-    /// Transforms diagram (world0) coordinates to device (pixel) coordinates, vertically.
+    /// Transforms diagram (world) coordinates to device (pixel) coordinates, vertically.
     /// </summary>
     /// <param name="yd">Diagram only vertical position</param>
     /// <returns>Vertical device position.</returns>
@@ -544,20 +528,6 @@ namespace AuxControls
       }
     }
 
-
-
-
-
-
-
-
-
-
-
-
-
-
-
     protected override void OnPaint(System.Windows.Forms.PaintEventArgs pe)
     {
       base.OnPaint(pe);
@@ -579,7 +549,6 @@ namespace AuxControls
 
         bool doOutside = !this.canvasArea.Contains(pe.ClipRectangle);
         bool doInside = this.canvasArea.IntersectsWith(pe.ClipRectangle);
-
 
         if (doInside) // fill inside rectangle
           gr.FillRectangle(this.diagramBrush, this.offsetX, this.offsetY, this.canvasWidth, this.canvasHeight);
@@ -924,7 +893,7 @@ namespace AuxControls
     }
 
     /// <summary>
-    /// Pretty Formating floats for for axis display
+    /// Pretty Formating floats for axis display
     /// </summary>
     private string FormatFloatAxis(float f, float span)
     {
